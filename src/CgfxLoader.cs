@@ -151,6 +151,7 @@ public class CgfxLoader : MonoBehaviour
 		{
 			var model = CgfxObject.Models[modelIndex];
 			models.Add(modelIndex, new List<UnityEngine.Mesh>());
+			var firstMaterial = Materials.Count;
 			
 			foreach (var matcgfx in model.Materials)
 			{
@@ -225,7 +226,7 @@ public class CgfxLoader : MonoBehaviour
 				var meshRenderer = gameObject.AddComponent<MeshRenderer>();
 				
 				// Apply the correct material.
-				meshRenderer.material = Materials[mesh.MaterialIndex];
+				meshRenderer.material = Materials[firstMaterial + mesh.MaterialIndex];
 				
 				// Calculate verticesCount.
 				var verticesCount = mesh.Vertices.Length;
