@@ -30,13 +30,13 @@ public class CgfxBoneRenderer : MonoBehaviour {
 		GL.Color(Color.white);
 		
 		var cgfxParent = GameObject.Find("CGFX");
-		var cgfxLoaders = cgfxParent.GetComponentsInChildren<CgfxLoader>();
+		var cgfxLoaders = cgfxParent ? cgfxParent.GetComponentsInChildren<CgfxLoader>() : new CgfxLoader[0];
 		
 		// Try legacy names if nothing was found.
 		if (!cgfxLoaders.Any())
 		{
 			cgfxParent = GameObject.Find("Birthday");
-			cgfxLoaders = cgfxParent.GetComponentsInChildren<CgfxLoader>();
+			cgfxLoaders = cgfxParent ? cgfxParent.GetComponentsInChildren<CgfxLoader>() : new CgfxLoader[0];
 		}
 		
 		foreach (var cgfxLoader in cgfxLoaders)

@@ -112,7 +112,7 @@ public class MouseOrbitImproved : MonoBehaviour
 		
 		var boundsX = new Bounds(
 			(min + max) / 2,
-			(max - min) / 2);
+			max - min);
 		
 		return boundsX;
 	}
@@ -182,11 +182,11 @@ public class MouseOrbitImproved : MonoBehaviour
 		RaycastHit hit;
 		if (HitTest)
 		{
-			// The line is tested from the target to last frame's camera position, and the distance
-			// to the first collider hit is subtracted.
+			// The line is tested from the target to last frame's camera position, and the camera is
+			// moved in to the first collider hit.
 			if (Physics.Linecast(targetCenter, transform.position, out hit))
 			{
-				Distance -= hit.distance;
+				Distance = hit.distance;
 			}
 		}
 		

@@ -26,10 +26,14 @@ public class BoneRendererTests : SceneTest
 	}
 
 	[Fact]
-	public void LegacyBirthdayParentIsDrawnWhenCgfxHoldsNoLoader()
+	public void LegacyBirthdayParentIsDrawnWhenCgfxHoldsNoLoaderOrIsMissing()
 	{
 		Load(Data("sample.cgfx"), "Birthday");
-		BoneCamera(true).OnPostRender();
+		var boneRenderer = BoneCamera(true);
+		boneRenderer.OnPostRender();
+		Assert.Equal(Lines, GL.Vertices);
+		UnityEngine.Object.DestroyImmediate(GameObject.Find("CGFX"));
+		boneRenderer.OnPostRender();
 		Assert.Equal(Lines, GL.Vertices);
 	}
 

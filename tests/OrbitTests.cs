@@ -4,7 +4,7 @@ using Xunit;
 
 public class OrbitTests : SceneTest
 {
-	/// <summary>The camera after Start, aimed at the sample; the script's bounds are centred at (1, 1, 0) with size (2, 1, 1).</summary>
+	/// <summary>The camera after Start, aimed at the sample; the script's bounds are centred at (1, 1, 0) with size (4, 2, 2).</summary>
 	private static MouseOrbitImproved Orbit()
 	{
 		Load(Data("sample.cgfx"));
@@ -20,8 +20,8 @@ public class OrbitTests : SceneTest
 	{
 		var orbit = Orbit();
 		Call(orbit, "Update");
-		Assert.Equal(4, orbit.Distance);
-		Assert.Equal(new Vector3(1, 1, -4), orbit.transform.position);
+		Assert.Equal(8, orbit.Distance);
+		Assert.Equal(new Vector3(1, 1, -8), orbit.transform.position);
 		orbit.Distance = 7;
 		Call(orbit, "Update");
 		Assert.Equal(7, orbit.Distance);
@@ -40,7 +40,7 @@ public class OrbitTests : SceneTest
 		Call(orbit, "Update");
 		// Yaw 15 * 120 * 0.05 = 90 degrees; pitch 50 * 120 * 0.02 = 120, clamped to 80.
 		var pitch = 80 * Math.PI / 180;
-		Assert.Equal(new Vector3(1 - 4 * (float)Math.Cos(pitch), 1 + 4 * (float)Math.Sin(pitch), 0), orbit.transform.position);
+		Assert.Equal(new Vector3(1 - 8 * (float)Math.Cos(pitch), 1 + 8 * (float)Math.Sin(pitch), 0), orbit.transform.position);
 	}
 
 	[Fact]
@@ -49,7 +49,7 @@ public class OrbitTests : SceneTest
 		var orbit = Orbit();
 		Input.Axes["Mouse ScrollWheel"] = 0.5f;
 		Call(orbit, "Update");
-		Assert.Equal(2, orbit.Distance);
+		Assert.Equal(4, orbit.Distance);
 		Input.Axes["Mouse ScrollWheel"] = 0.9f;
 		Call(orbit, "Update");
 		Assert.Equal(orbit.DistanceMin, orbit.Distance);
@@ -72,8 +72,8 @@ public class OrbitTests : SceneTest
 		var orbit = Orbit();
 		orbit.AutoDistanceBounds = 2;
 		Call(orbit, "Update");
-		// The crate, centred 2.7 from the origin, is culled: centre (0, 1, 0.5), size (1, 1, 0.5).
-		Assert.Equal(2, orbit.Distance);
-		Assert.Equal(new Vector3(0, 1, -1.5f), orbit.transform.position);
+		// The crate, centred 2.7 from the origin, is culled: centre (0, 1, 0.5), size (2, 2, 1).
+		Assert.Equal(4, orbit.Distance);
+		Assert.Equal(new Vector3(0, 1, -3.5f), orbit.transform.position);
 	}
 }
