@@ -11,7 +11,7 @@ public class CgfxAutoLoader : MonoBehaviour
 {
 	// Use this for initialization
 	void Start () {
-		var g = GameObject.Find("CGFX");
+		var cgfxParent = GameObject.Find("CGFX");
 		
 		var args = System.Environment.GetCommandLineArgs();
 		
@@ -23,9 +23,9 @@ public class CgfxAutoLoader : MonoBehaviour
 		foreach (var file in cgfxFiles)
 		{
 			var child = new GameObject(file);
-			child.transform.parent = g.transform;
-			var charClasse = child.AddComponent<CgfxLoader>();
-			charClasse.CgfxFile = file;
+			child.transform.parent = cgfxParent.transform;
+			var loader = child.AddComponent<CgfxLoader>();
+			loader.CgfxFile = file;
 		}
 	}
 }
