@@ -110,11 +110,9 @@ public class MouseOrbitImproved : MonoBehaviour
 			bounds.Max(b => b.max.y),
 			bounds.Max(b => b.max.z));
 		
-		var boundsX = new Bounds(
+		return new Bounds(
 			(min + max) / 2,
 			max - min);
-		
-		return boundsX;
 	}
 
 	private int numCulledObjects = 0;
@@ -134,22 +132,22 @@ public class MouseOrbitImproved : MonoBehaviour
 		
 		// Get the bounds of all the objects in game.
 
-		var boundsX = GetBounds(Target);
+		var targetBounds = GetBounds(Target);
 		
 		if (AutoSetDistance)
 		{
-			var size = boundsX.size;
+			var size = targetBounds.size;
 			// One-shot zoom to twice the largest bounds dimension. For example, a size of 3, 1, 2
 			// gives a distance of 6.
 			this.Distance = 2f * System.Math.Max(size.x, System.Math.Max(size.y, size.z));
 			AutoSetDistance = false;
 		}
 		
-		var targetCenter = boundsX.center + new Vector3(0, yOffset, 0);
+		var targetCenter = targetBounds.center + new Vector3(0, yOffset, 0);
 		
 		// Throws when the scene has no object named EventSystem.
-		var eventSystemx = GameObject.Find("EventSystem").GetComponent<EventSystem>();
-		bool inWindow = eventSystemx.IsPointerOverGameObject();
+		var eventSystem = GameObject.Find("EventSystem").GetComponent<EventSystem>();
+		bool inWindow = eventSystem.IsPointerOverGameObject();
 
 		/* If the mouse was originally moved not-in-window (on a UI thing, etc.), ignore input. */		
 		if (!clickedInWindow)
