@@ -153,14 +153,14 @@ public class CgfxLoader : MonoBehaviour
 			models.Add(modelIndex, new List<UnityEngine.Mesh>());
 			var firstMaterial = Materials.Count;
 			
-			foreach (var matcgfx in model.Materials)
+			foreach (var cgfxMaterial in model.Materials)
 			{
 				Texture2D myTexture = null;
 				// This string and "Standard Transparent" are the names of scene objects whose
 				// renderer supplies the shader, so both objects must exist in the scene.
 				var materialType = "Standard Opaque";
 				
-				var texname = matcgfx.TextureName;
+				var texname = cgfxMaterial.TextureName;
 				// A material whose texture name is empty or unknown still gets a material, just an
 				// opaque, untextured one.
 				if (!string.IsNullOrEmpty(texname) && cgfxTextures.ContainsKey(texname) && textures.ContainsKey(texname))
@@ -181,7 +181,7 @@ public class CgfxLoader : MonoBehaviour
 				
 				var mat = new UnityEngine.Material(shaderPrimitiveMeshRenderer.material.shader)
 				{
-					name = matcgfx.Name
+					name = cgfxMaterial.Name
 				};
 				
 				if (myTexture != null)
@@ -196,8 +196,8 @@ public class CgfxLoader : MonoBehaviour
 			
 			// Each model gets a child object, even when every one of its meshes is later filtered
 			// out.
-			var meshGameObject = new GameObject(model.Name);
-			meshGameObject.transform.parent = this.transform;
+			var modelGameObject = new GameObject(model.Name);
+			modelGameObject.transform.parent = this.transform;
 			
 			for (var meshIndex = 0; meshIndex < model.Meshes.Length; meshIndex++)
 			{
@@ -219,11 +219,11 @@ public class CgfxLoader : MonoBehaviour
 					}
 				}
 				
-				var gameObject = new GameObject(mesh.Name);
-				gameObject.transform.parent = meshGameObject.transform;
+				var meshGameObject = new GameObject(mesh.Name);
+				meshGameObject.transform.parent = modelGameObject.transform;
 				
-				var meshFilter = gameObject.AddComponent<MeshFilter>();
-				var meshRenderer = gameObject.AddComponent<MeshRenderer>();
+				var meshFilter = meshGameObject.AddComponent<MeshFilter>();
+				var meshRenderer = meshGameObject.AddComponent<MeshRenderer>();
 				
 				// Apply the correct material.
 				meshRenderer.material = Materials[firstMaterial + mesh.MaterialIndex];
